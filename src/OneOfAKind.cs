@@ -5,7 +5,6 @@ using SdlDotNet.Core;
 using SdlDotNet.Input;
 using SdlDotNet.Graphics;
 using SdlDotNet.Graphics.Sprites;
-using SdlDotNet.Graphics.Primitives;
 using SdlDotNet.Audio;
 
 namespace OneOfAKind
