@@ -53,10 +53,10 @@ namespace SdlDotNet.Graphics
 
         public Surface(string file)
         {
-            IntPtr image = SdlImage.IMG_Load(file);
-            if (image == IntPtr.Zero) throw new FileNotFoundException(Sdl.SDL_GetError(), file);
-            Handle = Copy(image, new Rectangle(0, 0, Marshal.ReadInt32(image, 16), Marshal.ReadInt32(image, 20)));
-            Sdl.SDL_FreeSurface(image);
+            Surface image = new Surface(SdlImage.IMG_Load(file));
+            if (image.Handle == IntPtr.Zero) throw new FileNotFoundException(Sdl.SDL_GetError(), file);
+            Handle = Copy(image.Handle, new Rectangle(0, 0, image.Width, image.Height));
+            Sdl.SDL_FreeSurface(image.Handle);
         }
 
         internal static IntPtr Create(int width, int height)
@@ -144,9 +144,9 @@ namespace SdlDotNet.Graphics
         {
             if (!sprite.Visible) return;
             Surface s = sprite.Surface;
-            s.TransparentColor = sprite.TransparentColor;
+            s.transparentColor = sprite.TransparentColor;
             s.Transparent = sprite.Transparent;
-            s.Alpha = sprite.Alpha;
+            s.alpha = sprite.Alpha;
             s.AlphaBlending = sprite.AlphaBlending;
             Blit(s, sprite.Position);
         }
