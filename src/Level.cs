@@ -45,6 +45,7 @@ namespace OneOfAKind {
           else if ( c == Color.FromArgb(192, 192, 192)) { Sprites.Add(new Reflection(new Point(pixX, pixY), levelIndex, true)); ReflectionSpawn = new Point(pixX, pixY); }
         }
       }
+      lvl.Dispose();
     }
     
     public static Font textFont = new Font(@"fnt/font.ttf", 10);

@@ -310,7 +310,7 @@ namespace OneOfAKind
 					}
 				}
 			}
-			else if (args.Key == Key.Space || args.Key == Key.Return)
+			else if ((args.Key == Key.Space || args.Key == Key.Return) && (active || endGame))
 			{
 				// The cloud appears 12 pixels to the side the sprite faces, measured from its
 				// center, in the current level.

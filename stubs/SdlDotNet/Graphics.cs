@@ -163,6 +163,11 @@ namespace SdlDotNet.Graphics
             Sdl.SDL_Flip(Handle);
         }
 
+        public void Dispose()
+        {
+            Sdl.SDL_FreeSurface(Handle);
+        }
+
         public Surface Convert(Surface toSurface)
         {
             return new Surface(Sdl.SDL_ConvertSurface(Handle, toSurface.Format, Sdl.SDL_SWSURFACE));

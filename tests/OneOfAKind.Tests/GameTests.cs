@@ -291,6 +291,8 @@ namespace OneOfAKind
 		{
 			Enter(13, 200, 340);
 			Reflection reflection = OneOfAKind.CurrentLevel().Sprites.OfType<Reflection>().Single();
+			Press(Key.Space);
+			Assert.Equal(1, Clouds());
 			Hold(Key.RightArrow);
 			Step(10);
 			Assert.Equal(240, reflection.X);
