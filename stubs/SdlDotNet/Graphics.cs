@@ -56,7 +56,7 @@ namespace SdlDotNet.Graphics
             Surface image = new Surface(SdlImage.IMG_Load(file));
             if (image.Handle == IntPtr.Zero) throw new FileNotFoundException(Sdl.SDL_GetError(), file);
             Handle = Copy(image.Handle, new Rectangle(0, 0, image.Width, image.Height));
-            Sdl.SDL_FreeSurface(image.Handle);
+            image.Dispose();
         }
 
         internal static IntPtr Create(int width, int height)
@@ -182,7 +182,7 @@ namespace SdlDotNet.Graphics
             Surface sheet = new Surface(file);
             for (int x = 0; x + frameSize.Width <= sheet.Width; x += frameSize.Width)
                 Add(new Surface(Surface.Copy(sheet.Handle, new Rectangle(new Point(x, row * frameSize.Height), frameSize))));
-            Sdl.SDL_FreeSurface(sheet.Handle);
+            sheet.Dispose();
         }
     }
 

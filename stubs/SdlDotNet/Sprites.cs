@@ -142,7 +142,7 @@ namespace SdlDotNet.Graphics.Sprites
                 Surface line = new Surface(SdlTtf.TTF_RenderText_Solid(font.Handle, lines[i], new Sdl.SDL_Color(color.R, color.G, color.B)));
                 if (line.Handle == System.IntPtr.Zero) continue;
                 Surface.Blit(line, new Point(0, i * skip));
-                Sdl.SDL_FreeSurface(line.Handle);
+                line.Dispose();
             }
         }
     }
