@@ -11,11 +11,11 @@ namespace OneOfAKind
 {
     public class OneOfAKind
     {
-        private const double ticksPerFrame = 1000.0 / 60.0;
+        private const double ticksPerFrame = 1000.0 / Constants.FPS;
 
         private void GameInit()
         {
-            for (int i = 0; i < 17; i++)
+            for (int i = 0; i < Constants.Levels; i++)
                 Levels.Add(Level.LoadLevel(i));
 
             // -1 marks the title prompt; the first key or mouse press moves to screen 0 and starts
@@ -35,7 +35,7 @@ namespace OneOfAKind
 
         public OneOfAKind()
         {
-            Video.SetVideoMode(640, 480, false, false, false);
+            Video.SetVideoMode(Constants.WindowWidth, Constants.WindowHeight, false, false, false);
             Video.WindowCaption = "One Of A Kind v1.01 by BeldeVex(JALVIFEN)";
 
             Mixer.Open(44100, AudioFormat.Format16BitSigned, SoundChannel.Stereo, 4096);
@@ -141,8 +141,6 @@ namespace OneOfAKind
         {
             accumulator += eventArgs.TicksElapsed;
 
-            double ticksPerFrame = OneOfAKind.ticksPerFrame;
-
             // Running whole 60 Hz steps only, and drawing only after at least one, keeps game
             // speed independent of the event rate; leftover time stays in the accumulator.
             if (accumulator < ticksPerFrame) return;
@@ -198,8 +196,8 @@ namespace OneOfAKind
                 }
                 if (EndingTimer == 1020)
                 {
-                    Message music = new Message("Music by BeldeVex(JALVIFEN)", endFont, Color.White, new Point(210, 220), -10, 300, CurrentLevelIndex);
-                    EndMessages.Add(music);
+                    Message composed = new Message("Music by BeldeVex(JALVIFEN)", endFont, Color.White, new Point(210, 220), -10, 300, CurrentLevelIndex);
+                    EndMessages.Add(composed);
                 }
                 if (EndingTimer == 1220)
                 {
@@ -250,8 +248,7 @@ namespace OneOfAKind
             }
 
             // handle level switching
-            Point center = Player.Center;
-            if (center.X > 640)
+            if (Player.Center.X > Constants.PlayfieldWidth)
             {
                 CurrentLevelIndex++;
 
@@ -264,7 +261,7 @@ namespace OneOfAKind
 
                 // Moving one pixel past the wrap keeps the centre inside the new screen, so the
                 // player is not sent straight back on the next step.
-                Player.realX -= 640;
+                Player.realX -= Constants.PlayfieldWidth;
                 Player.realX += 1;
                 Player.X = (int)Player.realX;
                 // The point where the player enters a screen becomes its respawn point for R or
@@ -276,7 +273,7 @@ namespace OneOfAKind
             {
                 CurrentLevelIndex--;
 
-                Player.realX += 640;
+                Player.realX += Constants.PlayfieldWidth;
                 Player.realX -= 1;
                 Player.X = (int)Player.realX;
                 LevelSpawnPointX = Player.realX;
