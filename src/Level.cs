@@ -18,17 +18,15 @@ namespace OneOfAKind {
       Backdrop = new Surface(backdrop);
       Backdrop.Transparent = true;
       Backdrop.TransparentColor = Color.FromArgb(255, 0, 255);
-      // y walks the bitmap width and x walks the height, so y is the column and x the row despite
-      // the names; pixX and pixY follow the same order.
-      for (int y = 0; y < lvl.Width; y++) {
-        for (int x = 0; x < lvl.Height; x++) {
-          int pixX = (y * Constants.TileSize);
-          int pixY = (x * Constants.TileSize);
-          Color c = lvl.GetPixel(new Point(y, x));
+      for (int x = 0; x < lvl.Width; x++) {
+        for (int y = 0; y < lvl.Height; y++) {
+          int pixX = (x * Constants.TileSize);
+          int pixY = (y * Constants.TileSize);
+          Color c = lvl.GetPixel(new Point(x, y));
           // Walls made from the bright colours are shifted 10 pixels right, while blocks from the
           // half-intensity colours sit exactly on the tile grid.
           if (c == Color.FromArgb(0,0,0)) continue;
-          else if ( c == Color.FromArgb(255, 255, 255)) { Sprites.Add(new TileBlock(y, x)); }
+          else if ( c == Color.FromArgb(255, 255, 255)) { Sprites.Add(new TileBlock(x, y)); }
           else if ( c == Color.FromArgb(0, 255, 255)) { Sprites.Add(new ColorWall(new Point(pixX+10, pixY), "cyan_wall", @"img/cyan_wall.png", @"img/cyan_wall_d.png")); }
           else if ( c == Color.FromArgb(0, 255, 0)) { Sprites.Add(new ColorWall(new Point(pixX+10, pixY), "green_wall", @"img/green_wall.png", @"img/green_wall_d.png") ); }
           else if ( c == Color.FromArgb(255, 0, 0)) { Sprites.Add(new ColorWall(new Point(pixX+10, pixY), "red_wall", @"img/red_wall.png", @"img/red_wall_d.png") ); }
@@ -53,7 +51,7 @@ namespace OneOfAKind {
     public static Level LoadLevel(int number) {
       // Files are numbered from 1 while level indexes start at 0, so index 0 loads lvl/level1.png
       // together with its backdrop.
-      Level lvl = new Level( string.Format(@"lvl/level" + (number+1) +".png"), string.Format(@"lvl/level" + (number+1) + "_backdrop.png"), number );
+      Level lvl = new Level(@"lvl/level" + (number+1) + ".png", @"lvl/level" + (number+1) + "_backdrop.png", number);
       // Message arguments are the text, font, colour, position, the player x at which the fade-in
       // starts, and the text width.
       switch (number + 1) {
@@ -116,7 +114,7 @@ namespace OneOfAKind {
         case 17:
           break;
       }
-      return (lvl);
+      return lvl;
     }
     public void Draw(Surface dest) {
       dest.Blit(Sprites);

@@ -10,8 +10,8 @@ namespace OneOfAKind
 	{
 		public TileBlock(int x, int y)
 		{
-			this.X = x * 20;
-			this.Y = y * 20;
+			this.X = x * Constants.TileSize;
+			this.Y = y * Constants.TileSize;
 			this.Surface = new Surface("img/tile_block.png");
 			this.Visible = false;
 		}
