@@ -36,41 +36,41 @@ namespace OneOfAKind
 			this.Y = (int)realY;
 			
 			SurfaceCollection idleright = new SurfaceCollection();
-			idleright.Add("img/player.png", new Size(cloudDistance,20), 0);
-			AnimationCollection idleright2 = new AnimationCollection();
-			idleright2.Add(idleright);
+			idleright.Add("img/player.png", new Size(12, 20), 0);
+			AnimationCollection idleRightAnimation = new AnimationCollection();
+			idleRightAnimation.Add(idleright);
 			
 			SurfaceCollection walkright = new SurfaceCollection();
-			walkright.Add("img/player.png", new Size(cloudDistance,20), 1);
-			AnimationCollection walkright2 = new AnimationCollection();
-			walkright2.Add(walkright);
+			walkright.Add("img/player.png", new Size(12, 20), 1);
+			AnimationCollection walkRightAnimation = new AnimationCollection();
+			walkRightAnimation.Add(walkright);
 			
 			SurfaceCollection jumpright = new SurfaceCollection();
-			jumpright.Add("img/player.png", new Size(cloudDistance,20), 2);
-			AnimationCollection jumpright2 = new AnimationCollection();
-			jumpright2.Add(jumpright);
+			jumpright.Add("img/player.png", new Size(12, 20), 2);
+			AnimationCollection jumpRightAnimation = new AnimationCollection();
+			jumpRightAnimation.Add(jumpright);
 			
 			SurfaceCollection idleleft = new SurfaceCollection();
-			idleleft.Add("img/player.png", new Size(cloudDistance,20), 3);
-			AnimationCollection idleleft2 = new AnimationCollection();
-			idleleft2.Add(idleleft);
+			idleleft.Add("img/player.png", new Size(12, 20), 3);
+			AnimationCollection idleLeftAnimation = new AnimationCollection();
+			idleLeftAnimation.Add(idleleft);
 			
 			SurfaceCollection walkleft = new SurfaceCollection();
-			walkleft.Add("img/player.png", new Size(cloudDistance,20), 4);
-			AnimationCollection walkleft2 = new AnimationCollection();
-			walkleft2.Add(walkleft);
+			walkleft.Add("img/player.png", new Size(12, 20), 4);
+			AnimationCollection walkLeftAnimation = new AnimationCollection();
+			walkLeftAnimation.Add(walkleft);
 			
 			SurfaceCollection jumpleft = new SurfaceCollection();
-			jumpleft.Add("img/player.png", new Size(cloudDistance,20), 5);
-			AnimationCollection jumpleft2 = new AnimationCollection();
-			jumpleft2.Add(jumpleft);
+			jumpleft.Add("img/player.png", new Size(12, 20), 5);
+			AnimationCollection jumpLeftAnimation = new AnimationCollection();
+			jumpLeftAnimation.Add(jumpleft);
 
-			Animations.Add("idleleft", idleleft2);
-			Animations.Add("walkleft", walkleft2);
-			Animations.Add("jumpleft", jumpleft2);
-			Animations.Add("idleright", idleright2);
-			Animations.Add("walkright", walkright2);
-			Animations.Add("jumpright", jumpright2);
+			Animations.Add("idleleft", idleLeftAnimation);
+			Animations.Add("walkleft", walkLeftAnimation);
+			Animations.Add("jumpleft", jumpLeftAnimation);
+			Animations.Add("idleright", idleRightAnimation);
+			Animations.Add("walkright", walkRightAnimation);
+			Animations.Add("jumpright", jumpRightAnimation);
 
 			this.CurrentAnimation = "idleright";
 			
