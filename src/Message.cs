@@ -33,7 +33,6 @@ namespace OneOfAKind {
         // Alpha changes by 3 per update, so a full fade from 0 to 255 takes 85 updates.
         if (fadeout) {
           a = Alpha - fadeRate;
-          Alpha = (byte) a;
         } else {
           a = Alpha + fadeRate;
         }

@@ -153,8 +153,7 @@ namespace OneOfAKind
 			{
 				return;
 			}
-			// Rectangle is a struct, so rect is a copy; shifting it never moves the sprite, and
-			// the undo below has no effect on it.
+			// Rectangle is a struct, so rect is a copy; shifting it never moves the sprite.
 			Rectangle rect = Rectangle;
 			Rectangle playerRect = OneOfAKind.Player.Rectangle;
 			rect.Y += activateOffset;
@@ -162,7 +161,6 @@ namespace OneOfAKind
 			{
 				active = true;
 			}
-			rect.Y -= activateOffset;
 		}
 
 		public override void Update(TickEventArgs args)
@@ -251,8 +249,6 @@ namespace OneOfAKind
 				}
 			}
 
-			int oldY = Y;
-
 			// Speed grows 0.2 per tick; a 4.25 jump rises for about 21 ticks, peaking near 45
 			// pixels.
 			yVelocity = yVelocity + playerGravity;
@@ -264,8 +260,7 @@ namespace OneOfAKind
 			while (CollidingWithSomething())
 			{
 				hitSomething = true;
-				bool up = yVelocity < 0;
-				if (up)
+				if (yVelocity < 0)
 				{
 					realY = realY + 1;
 				}
